@@ -53,7 +53,7 @@ namespace CommonDBMgr
                 Log.Info("Datenbank TIMECARD wird gesichert...");
                 try
                 {
-                    tcbackupfilename =DatabaseUtils.CreateBackup(tempfolder);
+                    tcbackupfilename =DatabaseUtils.CreateBackup(tcentityconnection, tempfolder);
                 }
                 catch (Exception ex)
                 {
@@ -62,7 +62,7 @@ namespace CommonDBMgr
                 }
                 try
                 {
-                     aubackupfilename = eAU_DbMgr.DatabaseUtils.CreateBackup(tempfolder);
+                     aubackupfilename = eAU_DbMgr.DatabaseUtils.CreateBackup(eauconnectionstring, tempfolder);
                 }
                 catch (Exception ex)
                 {
@@ -70,7 +70,7 @@ namespace CommonDBMgr
                     e2 = ex;
                 }
                 if (e2 != null || e1 != null)
-                    throw new AggregateException(new[] { e2, e1 });
+                    throw new AggregateException(new[] { e2, e1 }.Where(e => e != null));
                 zipname = Path.GetFileName(tcbackupfilename);
                 if (zipname.EndsWith(".bak"))
                     zipname = zipname.Replace(".bak", ".zip");

@@ -1,0 +1,10 @@
+namespace Brabenia.TimeCard
+{
+    /// <summary>
+    /// Keys of the application's settings.
+    /// </summary>
+    public enum Settings
+    {
+        DatabaseSavePath
+    }
+}

@@ -1,0 +1,92 @@
+using Brabenia.TimeCard.EntityFramework;
+using CommonDBMgr;
+using Microsoft.Data.Sqlite;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+public class DatabaseBackupTests : IDisposable
+{
+    private readonly string dir = Directory.CreateTempSubdirectory().FullName;
+
+    public void Dispose()
+    {
+        if (Directory.Exists(dir))
+            Directory.Delete(dir, true);
+    }
+
+    /// <summary>A TIMECARD database holding one setting and an eAU database holding one row.</summary>
+    private (string tc, string eau) Databases(string key, string value)
+    {
+        string tc = "Data Source=" + Path.Combine(dir, "TIMECARD.db");
+        using (TIMECARDEntities db = new TIMECARDEntities(tc, true))
+        {
+            db.Database.EnsureCreated();
+            db.tblSETTINGS.Add(new tblSETTINGS { Key = key, StringValue = value });
+            db.SaveChanges();
+        }
+        string eau = "Data Source=" + Path.Combine(dir, "eAU.db");
+        using (SqliteConnection connection = new SqliteConnection(eau))
+        {
+            connection.Open();
+            SqliteCommand command = connection.CreateCommand();
+            command.CommandText = "CREATE TABLE t(x); INSERT INTO t VALUES (1)";
+            command.ExecuteNonQuery();
+        }
+        return (tc, eau);
+    }
+
+    private static void AssertHoldsBothBackups(string zip)
+    {
+        using ZipArchive archive = ZipFile.OpenRead(zip);
+        Assert.Single(archive.Entries, e => e.Name.StartsWith("TIMECARD_") && e.Name.EndsWith(".bak"));
+        Assert.Single(archive.Entries, e => e.Name.StartsWith("eAU_") && e.Name.EndsWith(".bak"));
+    }
+
+    [Fact]
+    public void BacksUpBothDatabasesIntoOneZipInTheGivenFolder()
+    {
+        var (tc, eau) = Databases("row", "kept");
+        string backups = Path.Combine(dir, "backups");
+
+        string zip = DatabaseBackup.BackupTCandAUDatabases(tc, eau, backups);
+
+        Assert.EndsWith(".zip", zip);
+        Assert.Equal(new[] { zip }, Directory.GetFileSystemEntries(backups));
+        AssertHoldsBothBackups(zip);
+        string extracted = Path.Combine(dir, "extracted");
+        ZipFile.ExtractToDirectory(zip, extracted);
+        string bak = Directory.GetFiles(extracted, "TIMECARD_*.bak").Single();
+        using TIMECARDEntities backup = new TIMECARDEntities("Data Source=" + bak, true);
+        Assert.Equal("kept", backup.tblSETTINGS.Single(x => x.Key == "row").StringValue);
+    }
+
+    [Fact]
+    public void FailedBackupThrowsAggregateExceptionWithItsCause()
+    {
+        var (tc, _) = Databases("row", "kept");
+        string eau = "Data Source=" + Path.Combine(dir, "missing", "eAU.db");
+
+        AggregateException ex = Assert.Throws<AggregateException>(() => DatabaseBackup.BackupTCandAUDatabases(tc, eau, dir));
+
+        Assert.IsType<SqliteException>(Assert.Single(ex.InnerExceptions));
+    }
+
+    [Fact]
+    public void EmptiesAndDeletesFolders()
+    {
+        Directory.CreateDirectory(Path.Combine(dir, "sub", "deeper"));
+        File.WriteAllText(Path.Combine(dir, "file.txt"), "x");
+
+        DatabaseBackup.DeleteFilesAndFoldersIn(dir);
+        DatabaseBackup.DeleteFilesAndFoldersIn(Path.Combine(dir, "missing"));
+
+        Assert.Empty(Directory.GetFileSystemEntries(dir));
+        Directory.CreateDirectory(Path.Combine(dir, "sub"));
+        File.WriteAllText(Path.Combine(dir, "sub", "file.txt"), "x");
+        DatabaseBackup.DeleteFolder(dir);
+        Assert.False(Directory.Exists(dir));
+    }
+}
