@@ -1,3 +1,5 @@
+using Brabenia.TimeCard;
+using Brabenia.TimeCard.Core;
 using Brabenia.TimeCard.EntityFramework;
 using CommonDBMgr;
 using Microsoft.Data.Sqlite;
@@ -72,6 +74,40 @@ public class DatabaseBackupTests : IDisposable
         AggregateException ex = Assert.Throws<AggregateException>(() => DatabaseBackup.BackupTCandAUDatabases(tc, eau, dir));
 
         Assert.IsType<SqliteException>(Assert.Single(ex.InnerExceptions));
+    }
+
+    [Fact]
+    public void BacksUpIntoTheFolderStoredInTheSettings()
+    {
+        string backups = Path.Combine(dir, "stored");
+        var (tc, eau) = Databases("timecard.database.save", backups);
+
+        string zip = DatabaseBackup.BackupTCandAUDatabases(tc, eau);
+
+        Assert.Equal(backups, Path.GetDirectoryName(zip));
+        AssertHoldsBothBackups(zip);
+    }
+
+    [Fact]
+    public void StoresTheDefaultFolderWhenMissingAndResolvesProgramData()
+    {
+        var (tc, eau) = Databases("row", "kept");
+
+        string zip = DatabaseBackup.BackupTCandAUDatabases(tc, eau);
+        File.Delete(zip);
+
+        using TIMECARDEntities db = new TIMECARDEntities(tc, true);
+        tblSETTINGS setting = db.tblSETTINGS.Single(x => x.Key == "timecard.database.save");
+        Assert.Equal(new ApplicationProperties().Get(Settings.DatabaseSavePath), setting.StringValue);
+        Assert.Equal(setting.StringValue, Path.GetDirectoryName(zip));
+
+        string name = Path.GetFileName(dir);
+        setting.StringValue = Path.Combine("<ProgramData>", name);
+        db.SaveChanges();
+        string programData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), name);
+        zip = DatabaseBackup.BackupTCandAUDatabases(tc, eau);
+        Directory.Delete(programData, true);
+        Assert.Equal(programData, Path.GetDirectoryName(zip));
     }
 
     [Fact]

@@ -104,6 +104,7 @@ namespace CommonDBMgr
                         Key = "timecard.database.save",
                         StringValue = new ApplicationProperties().Get(Settings.DatabaseSavePath)
                     };
+                    tc.tblSETTINGS.Add(setting);
                     tc.SaveChanges();
                     backupPath = setting.StringValue;
                 }
