@@ -63,6 +63,11 @@ public class DatabaseBackupTests : IDisposable
         string bak = Directory.GetFiles(extracted, "TIMECARD_*.bak").Single();
         using TIMECARDEntities backup = new TIMECARDEntities("Data Source=" + bak, true);
         Assert.Equal("kept", backup.tblSETTINGS.Single(x => x.Key == "row").StringValue);
+
+        // A zip of the same second is already there: the new one is written beside it, and its path returned.
+        for (int s = 0; s < 3; s++)
+            File.WriteAllText(Path.Combine(backups, $"TIMECARD_{DateTime.Now.AddSeconds(s):yyyyMMdd_HHmmss}.zip"), "");
+        AssertHoldsBothBackups(DatabaseBackup.BackupTCandAUDatabases(tc, eau, backups));
     }
 
     [Fact]

@@ -75,7 +75,7 @@ namespace CommonDBMgr
                 if (zipname.EndsWith(".bak"))
                     zipname = zipname.Replace(".bak", ".zip");
                 zipname = Path.Combine(backupPath, zipname);
-                ZipFiles(zipname, tcbackupfilename, aubackupfilename);
+                zipname = ZipFiles(zipname, tcbackupfilename, aubackupfilename);
                 if (Directory.Exists(tempfolder))
                 { DeleteFolder(tempfolder); }
 
@@ -125,7 +125,7 @@ namespace CommonDBMgr
             string zipname =BackupTCandAUDatabases( tcentityconnection,  eauconnectionstring, backupPath);
             return zipname;
         }
-        private static void ZipFiles(string archivname, params string[] fullfilenames)
+        private static string ZipFiles(string archivname, params string[] fullfilenames)
         {
             if (File.Exists(archivname))
                 archivname = archivname.Replace(".bak", "") + "(1).bak";
@@ -143,6 +143,7 @@ namespace CommonDBMgr
                     archive.CreateEntryFromFile(f, Path.GetFileName(f));
                 }
             }
+            return archivname;
         }
 
         public static void DeleteFilesAndFoldersIn(string tempppath)
