@@ -152,14 +152,14 @@ namespace CommonDBMgr
             DirectoryInfo tempdir = new DirectoryInfo(tempppath);
             if (!tempdir.Exists) return;
 
-            foreach (FileInfo di in tempdir.GetFiles())
+            foreach (FileInfo fi in tempdir.GetFiles())
             {
-                di.Delete();
+                fi.Delete();
             }
 
-            foreach (DirectoryInfo fi in tempdir.GetDirectories())
+            foreach (DirectoryInfo di in tempdir.GetDirectories())
             {
-                fi.Delete(true);
+                di.Delete(true);
             }
         }
         public static void DeleteFolder(string tempppath)
