@@ -148,7 +148,6 @@ namespace CommonDBMgr
 
         public static void DeleteFilesAndFoldersIn(string tempppath)
         {
-            var files = new System.Collections.Generic.List<FileInfo>();
             DirectoryInfo tempdir = new DirectoryInfo(tempppath);
             if (!tempdir.Exists) return;
 
@@ -164,8 +163,6 @@ namespace CommonDBMgr
         }
         public static void DeleteFolder(string tempppath)
         {
-            var files = new System.Collections.Generic.List<FileInfo>();
-            DirectoryInfo tempdir = new DirectoryInfo(tempppath);
             Directory.Delete(tempppath, true);
         }
     }
